@@ -72,8 +72,8 @@ namespace clog
                     if (backup_file.Length >= 1000000) // file size 1 MB -> backup file
                     {
                         Console.WriteLine("File backuped");
-                        // backup_no restarts at 1 on every run, so an existing backup_1 file makes
-                        // CopyTo throw and stop the tool.
+                        // Skip backup numbers whose files are already in the folder.
+                        while (File.Exists(@"./Clog_" + ip + "_backup_" + backup_no + ".txt")) backup_no++;
                         backup_file.CopyTo(@"./Clog_" + ip + "_backup_" +(backup_no++) + ".txt");
                         backup_file.Delete();
                     }
