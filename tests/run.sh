@@ -15,22 +15,23 @@ start_base() {
   python3 "$root/stubs/base.py" "$port" admin secret device.log 2>/dev/null & base=$!
   until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null || ! kill -0 $base; do sleep 0.1; done
 }
-heads() { grep -c '^-------- .* --------$' "$1" 2>/dev/null; }
+dated='^-------- .* --------$'
+heads() { grep -c "$dated" "$1" 2>/dev/null; }
 
 fresh usage
 check test "$(dotnet "$clog" 127.0.0.1 admin)" = "Input error : clog.exe ip user password" -a -z "$(ls -A)"
 
 fresh logging
-printf 'first page\n' > device.log; start_base
-echo earlier > "Clog_127.0.0.1:${port}_backup_1.txt"
+printf 'first page\n' > device.log; start_base; log="Clog_127.0.0.1:$port"
+echo earlier > "${log}_backup_1.txt"
 timeout 60 dotnet "$clog" "127.0.0.1:$port" admin secret > out & run=$!
-until [ "$(heads "Clog_127.0.0.1:$port.txt")" = 1 ] || ! kill -0 $run; do sleep 0.2; done
+until [ "$(heads "$log.txt")" = 1 ] || ! kill -0 $run; do sleep 0.2; done
 yes 'device log' | head -n 90910 > big && mv big device.log && cp device.log big
-until [ "$(heads "Clog_127.0.0.1:$port.txt")" = 2 ] || ! kill -0 $run; do sleep 0.2; done
+until [ "$(heads "$log.txt")" = 2 ] || ! kill -0 $run; do sleep 0.2; done
 kill $base; wait $run; rc=$?
-check test $rc = 0 -a "$(cat "Clog_127.0.0.1:${port}_backup_1.txt")" = earlier -a ! -e "Clog_127.0.0.1:$port.txt"
-check test "$(heads "Clog_127.0.0.1:${port}_backup_2.txt")" = 2
-check cmp -s <(grep -v '^-------- .* --------$' "Clog_127.0.0.1:${port}_backup_2.txt") <(echo 'first page'; cat big)
+check test $rc = 0 -a "$(cat "${log}_backup_1.txt")" = earlier -a ! -e "$log.txt"
+check test "$(heads "${log}_backup_2.txt")" = 2
+check cmp -s <(grep -v "$dated" "${log}_backup_2.txt") <(echo 'first page'; cat big)
 check test "$(sed 's/refused .*(/refused (/' Exception)" = $'*************************\nConnection refused (127.0.0.1:'"$port)"
 
 fresh wrong-password
