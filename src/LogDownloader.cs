@@ -29,8 +29,7 @@ namespace clog
         {
             try
             {
-                string Command = @"http://" + ip + @"/!log";
-                string Url = Command;
+                string Url = @"http://" + ip + @"/!log";
                 int backup_no = 1;
                 // Endless loop with no exit; the only way out is an exception, which lands in the
                 // catch below and stops polling for good.
@@ -51,7 +50,7 @@ namespace clog
                     FileStream fs = new FileStream(@"./Clog_"+ip+".txt", FileMode.Append, FileAccess.Write);
                     StreamWriter sw = new StreamWriter(fs);
 
-                    string report = sr.ReadToEnd().ToString() ;
+                    string report = sr.ReadToEnd() ;
                     Console.WriteLine("Write log to file");
                     sw.WriteLine("-------- " + DateTime.Now + " --------");
                     sw.Write(report);
@@ -82,7 +81,7 @@ namespace clog
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Exeception : "+ex.Message.ToString());
+                Console.WriteLine("Exeception : "+ex.Message);
                 Console.WriteLine("type : cat Exception");
 
                 // Errors are appended to a file named Exception in the working directory,
@@ -90,7 +89,7 @@ namespace clog
                 FileStream fs = new FileStream(@"./Exception", FileMode.Append, FileAccess.Write);
                 StreamWriter sw = new StreamWriter(fs);
                 sw.WriteLine("*************************");
-                sw.WriteLine(ex.Message.ToString());
+                sw.WriteLine(ex.Message);
                 sw.Close();fs.Close();
             }
         }
